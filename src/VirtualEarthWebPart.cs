@@ -271,6 +271,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
             fieldName = list.Fields.Add("Address2", SPFieldType.Text, false);
             field = list.Fields.GetField(fieldName);
             field.Description = "Suite, floor, room, building, unit, office, office, apartment number";
+            field.Update();
             viewFields.Add(field);
             view.Update();
 
@@ -292,6 +293,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
             fieldName = list.Fields.Add("Zip Code", SPFieldType.Text, false);
             field = list.Fields.GetField(fieldName);
             viewFields.Add(field);
+            view.Update();
 
             // url
             fieldName = list.Fields.Add("URL", SPFieldType.Text, false);
