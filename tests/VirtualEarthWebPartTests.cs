@@ -1,9 +1,10 @@
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using System.Data;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace PrisaNia.com.VirtualEarthWebPart.Tests
@@ -101,7 +102,7 @@ namespace PrisaNia.com.VirtualEarthWebPart.Tests
             DataSet store = new DataSet();
             store.ReadXml(site.Store);
             DataTable list = store.Tables[ListTitle];
-            Assert.Equal(Fields, System.Linq.Enumerable.Select(System.Linq.Enumerable.Cast<DataColumn>(list.Columns), column => column.ColumnName));
+            Assert.Equal(Fields, list.Columns.Cast<DataColumn>().Select(column => column.ColumnName));
             Assert.Equal("Suite, floor, room, building, unit, office, office, apartment number", list.Columns["Address2"].ExtendedProperties["Description"]);
             Assert.Equal("Title,Address1,Address2,City,State,Zip Code", list.ExtendedProperties["View:All Items"]);
             Assert.Contains("Microsoft Virtual Earth Addresses is empty.", await Get(""));
