@@ -28,13 +28,11 @@ namespace Microsoft.SharePoint
 
         public string Title
         {
-            get { return this.title; }
             set { this.title = value; }
         }
 
         public string Description
         {
-            get { return this.description; }
             set { this.description = value; }
         }
 
