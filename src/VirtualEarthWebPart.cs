@@ -85,7 +85,9 @@ namespace PrisaNia.com.VirtualEarthWebPart
                 {
                     // get my data from the address list
                     SPWeb web = SPControl.GetContextWeb(Context);
-                    SPList addressList = web.Lists["Microsoft Virtual Earth Addresses"];
+                    SPList addressList;
+                    try { addressList = web.Lists["Microsoft Virtual Earth Addresses"]; }
+                    catch (Exception) { return; } // no list yet: CreateChildControls offers to create one
 
                     // set up the map
                     builder.Append("<meta http-equiv=\"Content-Type\" content=\"text/html; charset=utf-8\"> \n");

@@ -88,6 +88,7 @@ namespace PrisaNia.com.VirtualEarthWebPart.Tests
         public async Task CreateNewOneCreatesTheList()
         {
             System.IO.File.Delete(site.Store);
+            Assert.Contains("No Microsoft Virtual Earth address list exists on this site. ", await Get("?ShowMap=true"));
             string page = await Get("");
             Assert.Contains("No Microsoft Virtual Earth address list exists on this site. ", page);
             Dictionary<string, string> form = new Dictionary<string, string>();
