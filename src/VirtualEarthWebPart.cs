@@ -342,7 +342,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
                 state = item["State"].ToString();
                 zipCode = ""; try { zipCode = item["Zip Code"].ToString(); }
                 catch (NullReferenceException) { }
-                url = ""; try { url = item["URL"].ToString(); }
+                url = ""; try { url = WebUrl(item["URL"]).ToString(); }
                 catch (NullReferenceException) { }
                 phone = ""; try { phone = item["Phone"].ToString(); }
                 catch (NullReferenceException) { }
@@ -371,6 +371,14 @@ namespace PrisaNia.com.VirtualEarthWebPart
         private string RemoveSensitiveChars(string s)
         {
             return s.Replace("'", "").Replace("\"", "");
+        }
+
+        // the URL column's value when it is an http or https address, else null, as for an empty column
+        private static object WebUrl(object url)
+        {
+            Uri uri;
+            return url != null && Uri.TryCreate(url.ToString(), UriKind.Absolute, out uri)
+                && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps) ? url : null;
         }
 
         private static string EncodeJsString(string s)
@@ -430,7 +438,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
                     address.Append("<tr><td valign='top'>");
                     try
                     {
-                        string url = HttpUtility.HtmlAttributeEncode(item["URL"].ToString());
+                        string url = HttpUtility.HtmlAttributeEncode(WebUrl(item["URL"]).ToString());
 
                         if (hasAddress == true)
                         {

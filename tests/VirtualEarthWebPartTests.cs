@@ -16,6 +16,7 @@ namespace PrisaNia.com.VirtualEarthWebPart.Tests
         private static readonly string[] Fields = { "Title", "Address1", "Address2", "City", "State", "Zip Code", "URL", "Phone", "Fax" };
         private static readonly string[] FullAddress = { "Minneapolis Office. Main", "12 NORTH MAIN STREET", "Suite 5", "Minneapolis", "MN", "55401", "http://example.com/a?x=1&y=2", "612-555-0100", "612-555-0101" };
         private static readonly string[] BareAddress = { "Smith & <Sons>", "400 WEST LAKE DRIVE", null, "St Paul", "MN" };
+        private static readonly string[] ScriptLink = { "Script Link", "1 MAIN STREET", null, "Minneapolis", "MN", null, "javascript:void(0)" };
         private readonly SiteFixture site;
 
         public VirtualEarthWebPartTests(SiteFixture site)
@@ -50,6 +51,10 @@ namespace PrisaNia.com.VirtualEarthWebPart.Tests
             Assert.Contains("style=\"padding-left:7px;display:none;\">12 NORTH MAIN STREET<br>Suite 5<br>Minneapolis, MN 55401<br>P 612-555-0100<br>F 612-555-0101<br></div>", page);
             Assert.Contains("/></td><td>Smith &amp; &lt;Sons&gt;<br><div id=", page);
             Assert.Contains("style=\"padding-left:7px;display:none;\">400 WEST LAKE DRIVE<br>St Paul, MN </div>", page);
+
+            // a URL that isn't http or https is shown as no link
+            WriteList(ScriptLink);
+            Assert.Contains("/></td><td>Script Link<br><div id=", await Get(""));
         }
 
         [Fact]
@@ -66,6 +71,9 @@ namespace PrisaNia.com.VirtualEarthWebPart.Tests
             Assert.Contains("map = new VEMap('myMap');", page);
             Assert.Contains("setTimeout('afterdelay(' + locationCount + ')', 25);", page);
             Assert.Contains("<div id='myMap' style='position: relative; width: 400px; height: 300px;'></div>", page);
+
+            WriteList(ScriptLink);
+            Assert.Contains("titles[0] = \"Script Link\";", await Get("?ShowMap=true"));
         }
 
         [Fact]
