@@ -427,7 +427,8 @@ namespace PrisaNia.com.VirtualEarthWebPart
                 // check whether the item has an address
                 try { string x = item["Address1"].ToString(); hasAddress = true; }
                 catch (NullReferenceException) { }
-                string map_id = Guid.NewGuid().ToString().Replace("-", "");
+                // the item's place first, so that sorting the ids keeps the list's order
+                string map_id = keys.Count.ToString("D8") + Guid.NewGuid().ToString().Replace("-", "");
 
                 if (map_id == "" || map_id == null)
                 {
