@@ -425,7 +425,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
                 bool hasAddress = false;
 
                 // check whether the item has an address
-                try { string x = item["Address1"].ToString(); hasAddress = true; }
+                try { item["Address1"].ToString(); hasAddress = true; }
                 catch (NullReferenceException) { }
                 // the item's place first, so that sorting the ids keeps the list's order
                 string map_id = keys.Count.ToString("D8") + Guid.NewGuid().ToString().Replace("-", "");
@@ -464,7 +464,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
 
                     try { address.Append(HttpUtility.HtmlEncode(item["Address1"].ToString()) + "<br>"); }
                     catch (NullReferenceException) { }
-                    try { string Address2 = item["Address2"].ToString(); address.Append(HttpUtility.HtmlEncode(Address2) + "<br>"); }
+                    try { address.Append(HttpUtility.HtmlEncode(item["Address2"].ToString()) + "<br>"); }
                     catch (NullReferenceException) { }
                     try { address.Append(HttpUtility.HtmlEncode(item["City"].ToString()) + ", "); }
                     catch (NullReferenceException) { }
@@ -472,9 +472,9 @@ namespace PrisaNia.com.VirtualEarthWebPart
                     catch (NullReferenceException) { }
                     try { address.Append(HttpUtility.HtmlEncode(item["Zip Code"].ToString()) + "<br>"); }
                     catch (NullReferenceException) { }
-                    try { string phone = item["Phone"].ToString(); address.Append("P " + HttpUtility.HtmlEncode(phone) + "<br>"); }
+                    try { address.Append("P " + HttpUtility.HtmlEncode(item["Phone"].ToString()) + "<br>"); }
                     catch (NullReferenceException) { }
-                    try { string fax = item["Fax"].ToString(); address.Append("F " + HttpUtility.HtmlEncode(fax) + "<br>"); }
+                    try { address.Append("F " + HttpUtility.HtmlEncode(item["Fax"].ToString()) + "<br>"); }
                     catch (NullReferenceException) { }
                     address.Append("</div></td></tr>");
 
