@@ -163,7 +163,7 @@ namespace PrisaNia.com.VirtualEarthWebPart
                     builder.Append("else \n");
                     builder.Append("{ \n");
                     builder.Append("    element.style.display = 'block'; \n");
-                    builder.Append("    imageId.src = '/_layouts/images/minus.gif'; \n"); ;
+                    builder.Append("    imageId.src = '/_layouts/images/minus.gif'; \n");
                     builder.Append("} \n");
                     builder.Append("} \n");
                 }
